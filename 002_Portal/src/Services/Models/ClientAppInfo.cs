@@ -1,0 +1,14 @@
+using System.Text.Json.Serialization;
+
+namespace Portal.Services.Models;
+
+public class ClientAppInfo {
+    [JsonPropertyName("platform")]
+    public string Platform { get; set; }
+
+    [JsonPropertyName("version")]
+    public string Verson { get; set; }
+
+    [JsonPropertyName("timestamp")]
+    public DateTime Timestamp { get; set; }
+}
