@@ -11,7 +11,7 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
 using MessageBox = System.Windows.MessageBox;
-using static Portal.Core.AppIpc;
+using Portal.Core.AppIpc;
 
 namespace Portal;
 

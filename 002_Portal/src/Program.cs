@@ -18,7 +18,7 @@ using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
-using static Portal.Core.AppIpc;
+using Portal.Core.AppIpc;
 
 namespace Portal;
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
-using Portal.Core.Logging;
 using Control = System.Windows.Controls.Control;
 
 namespace Portal.Core {
@@ -84,7 +83,7 @@ namespace Portal.Core {
       sc.Post(callback, state);
     }
 
-    public static void OpenLink(Uri link) {
+    public static void OpenLink(this Uri link) {
       OpenLink(link.ToString());
     }
 

@@ -9,7 +9,6 @@ using Microsoft.Extensions.Options;
 using Microsoft.Web.WebView2.Core;
 
 using Portal.Core.Branding;
-using Portal.Core.Logging;
 using Portal.Core.UserSettings;
 
 namespace Portal.Core {

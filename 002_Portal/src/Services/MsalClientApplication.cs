@@ -1,7 +1,7 @@
 using Microsoft.Identity.Client;
 using Microsoft.Identity.Client.Extensions.Msal;
 using Portal.Core;
-using Portal.Core.AppFileSystem;
+using static Portal.Core.AppFileSystem;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

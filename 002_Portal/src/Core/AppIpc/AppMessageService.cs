@@ -12,12 +12,13 @@ using System.IO.Pipes;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
 namespace Portal.Core.AppIpc;
 
-public class AppMessageService : HostedService
+public class AppMessageService : BackgroundService
 {
     private readonly AppMessageReceiver _receiver;
     private readonly IOptions<AppSettings> _options;

@@ -1,0 +1,33 @@
+/*
+ * Stand-in for MahApps.Metro (no package registry here serves it): a plain WPF window with the
+ * members the Portal uses. It draws the standard window chrome, not the Metro style.
+ */
+using System.Windows;
+using System.Windows.Markup;
+
+[assembly: XmlnsDefinition("http://metro.mahapps.com/winfx/xaml/controls", "MahApps.Metro.Controls")]
+[assembly: XmlnsPrefix("http://metro.mahapps.com/winfx/xaml/controls", "mah")]
+
+namespace MahApps.Metro.Controls;
+
+/// <summary>
+/// How a window picks a frame of a multi-frame icon.
+/// </summary>
+public enum MultiFrameImageMode
+{
+    ScaleDownLargerFrame,
+    NoScaleSmallerFrame
+}
+
+public class MetroWindow : Window
+{
+    public static readonly DependencyProperty IconScalingModeProperty = DependencyProperty.Register(
+        nameof(IconScalingMode), typeof(MultiFrameImageMode), typeof(MetroWindow),
+        new PropertyMetadata(MultiFrameImageMode.ScaleDownLargerFrame));
+
+    public MultiFrameImageMode IconScalingMode
+    {
+        get => (MultiFrameImageMode)GetValue(IconScalingModeProperty);
+        set => SetValue(IconScalingModeProperty, value);
+    }
+}
