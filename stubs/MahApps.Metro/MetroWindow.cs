@@ -1,6 +1,7 @@
 /*
  * Stand-in for MahApps.Metro (no package registry here serves it): a plain WPF window with the
- * members the Portal uses. It draws the standard window chrome, not the Metro style.
+ * members the Portal uses. It draws the standard window chrome, not the Metro style; its
+ * background and a one-pixel accent border come from the theme dictionary's brushes.
  */
 using System.Windows;
 using System.Windows.Markup;
@@ -21,6 +22,13 @@ public enum MultiFrameImageMode
 
 public class MetroWindow : Window
 {
+    public MetroWindow()
+    {
+        SetResourceReference(BackgroundProperty, "MahApps.Brushes.ThemeBackground");
+        SetResourceReference(BorderBrushProperty, "MahApps.Brushes.Accent");
+        BorderThickness = new Thickness(1);
+    }
+
     public static readonly DependencyProperty IconScalingModeProperty = DependencyProperty.Register(
         nameof(IconScalingMode), typeof(MultiFrameImageMode), typeof(MetroWindow),
         new PropertyMetadata(MultiFrameImageMode.ScaleDownLargerFrame));

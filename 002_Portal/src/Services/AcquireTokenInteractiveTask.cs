@@ -148,7 +148,7 @@ public class AcquireTokenInteractiveTask : IDisposable
             yield return new ProcessError
             {
                 ErrorCode = nameof(e.TargetSite),
-                Message = JsonSerializer.Serialize<MethodBase>(e.TargetSite, ServiceRepo.Options),
+                Message = e.TargetSite.ToString(),
             };
         }
 

@@ -1,5 +1,6 @@
 using Portal.Core;
 using Portal.Services.Models.Utilities;
+using System.IO;
 using System.IO.Compression;
 
 namespace Portal.Services.Utils;

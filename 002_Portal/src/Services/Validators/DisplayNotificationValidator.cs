@@ -11,14 +11,14 @@ internal class DisplayNotificationValidator : AbstractValidator<DisplayNotificat
         RuleFor(r => r.Id).NotEmpty();
 
         RuleFor(r => r.Type)
-            .IsStringEnum(DisplayNotificationRequest.DisplayNotificationType.Default, DisplayNotificationRequest.DisplayNotificationType.Good, DisplayNotificationRequest.DisplayNotificationType.Warning, DisplayNotificationRequest.DisplayNotificationType.Attention);
+            .IsStringEnum(NotificationType.Default, NotificationType.Good, NotificationType.Warning, NotificationType.Attention);
 
         RuleFor(r => r.Title).NotEmpty();
 
         RuleFor(r => r.Mode)
             .IsStringEnum(
-                DisplayNotificationRequest.DisplayNotificationMode.Default,
-                DisplayNotificationRequest.DisplayNotificationMode.NotFocused,
-                DisplayNotificationRequest.DisplayNotificationMode.RequireDismiss);
+                NotificationMode.Default,
+                NotificationMode.NotFocused,
+                NotificationMode.RequiredDismiss);
     }
 }

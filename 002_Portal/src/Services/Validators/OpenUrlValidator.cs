@@ -14,8 +14,8 @@ internal class OpenUrlValidator : AbstractValidator<OpenUrlRequest>
             .WithMessage("The URL must be valid and absolute");
         RuleFor(r => r.Target)
             .IsStringEnum(
-                OpenUrlRequest.OpenTargetType.NewTab,
-                OpenUrlRequest.OpenTargetType.NewWindow,
-                OpenUrlRequest.OpenTargetType.Browser);
+                OpenUrlTarget.NewTab,
+                OpenUrlTarget.NewWindow,
+                OpenUrlTarget.Browser);
     }
 }
