@@ -1,5 +1,5 @@
 /*
- * The taskbar jump list: the user tasks the page adds (create-user-task), each launching this
+ * The taskbar jump list: the user tasks the page adds (createUserTask), each launching this
  * program with its URL as the deep link argument. The tasks are sent to the shell while the
  * service runs, on the app's dispatcher once the app exists.
  */

@@ -39,16 +39,9 @@ public static class BrandingHelper
         {
             return;
         }
-        try
-        {
-            var accent = new SolidColorBrush((Color)ColorConverter.ConvertFromString(branding.AccentColor));
-            accent.Freeze();
-            app.Resources[AccentBrushKey] = accent;
-        }
-        catch (FormatException)
-        {
-            // Not a colour: keep the theme's accent
-        }
+        var accent = new SolidColorBrush((Color)ColorConverter.ConvertFromString(branding.AccentColor));
+        accent.Freeze();
+        app.Resources[AccentBrushKey] = accent;
     }
 
     public static void SetIcon(Window window, PortalBrandingData branding)
