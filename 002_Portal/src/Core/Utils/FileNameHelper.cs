@@ -15,6 +15,6 @@ public static class FileNameHelper
         if (name is null)
             return null;
 
-        return new string(name.Where(c => !FileNameUtil.InvalidFileNameCharSet.Contains(c)).ToArray());
+        return new string(name.Where(FileNameUtil.IsValid).ToArray());
     }
 }
