@@ -166,7 +166,7 @@ namespace Portal.Core {
 
     public bool IsTrustedHost(Uri? url) {
       if(url == null) return false;
-      if(url.Host.StartsWith(value: "localhost:", comparisonType: StringComparison.OrdinalIgnoreCase))
+      if(url.Authority.StartsWith(value: "localhost:", comparisonType: StringComparison.OrdinalIgnoreCase))
         return true;
       if(url.Host.EndsWith(value: ".bridemex.com", comparisonType: StringComparison.OrdinalIgnoreCase))
         return true;

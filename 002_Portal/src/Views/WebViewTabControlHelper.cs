@@ -264,12 +264,12 @@ public class WebViewTabControlHelper
 
         if (e.AddedItems[0] is not TabItem { Content: WebViewTab tab }) return;
 
+        tab.ViewModel.Activate();
+
         var selectedIndex = _list.Items.IndexOf(tab.ViewModel);
 
         if (selectedIndex < 0 || selectedIndex == _list.SelectedIndex) return;
 
         _list.SelectedIndex = selectedIndex;
-
-        tab.ViewModel.Activate();
     }
 }
