@@ -158,6 +158,14 @@ public class ServiceRepoTests
         Assert.False(string.IsNullOrEmpty(Read<ProcessErrorResponse>(answer).ResponseStatus.Message));
     }
 
+    [Fact]
+    public async Task LocalhostPageWithAPort_IsAnswered()
+    {
+        var answer = await _host.AskAsync(Message("1", "getNetworkInfo"), source: "http://localhost:3000/");
+
+        Assert.Equal(200, answer.Status);
+    }
+
     /// <summary>
     /// The main tab's page first talks to the host, then answers each client API request with the
     /// given status.
