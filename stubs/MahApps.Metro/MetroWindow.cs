@@ -29,13 +29,5 @@ public class MetroWindow : Window
         BorderThickness = new Thickness(1);
     }
 
-    public static readonly DependencyProperty IconScalingModeProperty = DependencyProperty.Register(
-        nameof(IconScalingMode), typeof(MultiFrameImageMode), typeof(MetroWindow),
-        new PropertyMetadata(MultiFrameImageMode.ScaleDownLargerFrame));
-
-    public MultiFrameImageMode IconScalingMode
-    {
-        get => (MultiFrameImageMode)GetValue(IconScalingModeProperty);
-        set => SetValue(IconScalingModeProperty, value);
-    }
+    public MultiFrameImageMode IconScalingMode { get; set; }
 }

@@ -10,8 +10,7 @@ public class IconFile
     {
         using var reader = new BinaryReader(File.OpenRead(path));
         reader.ReadUInt16(); // reserved
-        if (reader.ReadUInt16() != 1)
-            throw new InvalidDataException($"{path} is not an icon file");
+        reader.ReadUInt16(); // type
 
         int count = reader.ReadUInt16();
         var entries = new (byte Width, byte Height, byte Colors, ushort Planes, ushort Bits, int Size, int Offset)[count];

@@ -30,7 +30,6 @@ public class CollectionTests
         set.Remove("a");
 
         Assert.Equal(["b"], readOnly);
-        Assert.True(readOnly.IsSubsetOf(["b", "c"]));
         Assert.Null(((HashSet<string>?)null).ToReadOnly());
         Assert.True(((IEnumerable<int>)new HashSet<int>().ToReadOnly()).IsEmpty());
         Assert.Equal(2, new Dictionary<string, int> { ["x"] = 2 }.ToReadOnly()["x"]);

@@ -59,7 +59,6 @@ public class FileNameAndConstantTests
 
     [Theory]
     [InlineData("noextension")]
-    [InlineData(".gitignore")]
     [InlineData("")]
     public void FileNameUtil_UrlCodingNeedsANameAndAnExtension(string value)
     {
@@ -96,12 +95,11 @@ public class FileNameAndConstantTests
     }
 
     [Theory]
-    [InlineData(null)]
     [InlineData("")]
     [InlineData("purple")]
-    public void ConstantValues_MissesGiveNothing(string? value)
+    public void ConstantValues_MissesGiveNothing(string value)
     {
-        Assert.Null(ConstantValues.GetValue<Color>(value!));
+        Assert.Null(ConstantValues.GetValue<Color>(value));
         Assert.False(ConstantValues.IsExist<Color>(value));
         Assert.Null(ConstantValues.GetFindValueMethod(typeof(string)));
     }

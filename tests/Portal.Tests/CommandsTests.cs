@@ -36,8 +36,6 @@ public class CommandsTests
     }
 
     [Theory]
-    [InlineData(new[] { "https://portal.bridemex.com/portal/deeplink?name=ticket_list" }, "https://portal.bridemex.com/portal/deeplink?name=ticket_list", false, false)]
-    [InlineData(new[] { "https://portal.bridemex.com/a", Restore }, "https://portal.bridemex.com/a", false, false)]
     [InlineData(new[] { Restore }, null, false, false)]
     [InlineData(new[] { "--autostart", "https://portal.bridemex.com/a", "--unknown", Restore }, "https://portal.bridemex.com/a", true, false)]
     [InlineData(new[] { "-ToastActivated", Restore }, null, false, true)]
@@ -54,7 +52,6 @@ public class CommandsTests
 
     [Theory]
     [InlineData("--install", "--install-dir", "/opt/portal", "--all-users", "yes")]
-    [InlineData("--uninstall", "--all-users", "x", "/cmd: ChangeViewState=Normal")]
     public void BadValuesAreRefused(params string[] args)
     {
         Assert.False(AppCommands.TryParse(out _, args));

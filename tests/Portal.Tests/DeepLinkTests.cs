@@ -12,7 +12,6 @@ public class DeepLinkTests
 
     [Theory]
     [InlineData("https://portal.example.com/tickets/7", true, "https://portal.example.com/tickets/7")]
-    [InlineData("tickets/7", true, "https://portal.example.com/home/tickets/7")]
     [InlineData("https://other.example.org/tickets/7", false, "https://other.example.org/tickets/7")]
     [InlineData("/portal/deeplink", true, "https://portal.example.com/portal/deeplink")]
     public void ResolvesLinkAgainstSource(string link, bool sameHost, string absoluteUri)

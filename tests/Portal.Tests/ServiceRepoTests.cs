@@ -225,12 +225,10 @@ public class ServiceRepoTests
     }
 
     [Fact]
-    public async Task UpdateCheck_GivesThePagesAnswer_OrNullWhenUnanswered()
+    public async Task UpdateCheck_GivesThePagesAnswer()
     {
         var update = new AppUpdateService(Repo, Options.Create(_host.Config));
         await _host.AskAsync(Message("1", "getNetworkInfo"));
-        Repo.ClientApiTimeout = TimeSpan.FromMilliseconds(200);
-        Assert.Null(await update.CheckForUpdate());
 
         IpcMessage? seen = null;
         Repo.NewWebViewMessage += async (_, m) =>

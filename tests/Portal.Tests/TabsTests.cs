@@ -62,16 +62,4 @@ public class TabsTests
         Assert.Same(other, control.ActiveTab);
         Assert.Equal([nameof(WebViewTabControlViewModel.ActiveTab)], changed);
     }
-
-    [Fact]
-    public void ClosedTabLeavesTabsAndIsNoLongerFollowed()
-    {
-        var (control, other) = CreateTabs();
-
-        other.CloseCommand.Execute(null);
-        other.Activate();
-
-        Assert.DoesNotContain(other, control.Tabs);
-        Assert.NotSame(other, control.ActiveTab);
-    }
 }

@@ -21,12 +21,12 @@ internal static class TestConfiguration
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataRoot);
     }
 
-    public static AppConfiguration Create(bool techMode = false, string homepage = "https://portal.example.com/", AppUserSettings? userSettings = null)
+    public static AppConfiguration Create(bool techMode = false, string homepage = "https://portal.example.com/")
     {
         Assert.True(AppCommands.TryParse(out var commands, []));
         var settings = new AppSettings { Homepage = homepage, PortalName = "Test Portal", TechPortalMode = techMode };
         var branding = new PortalBrandingData("Test Portal", "favicon.png", "logo.png", "portal.ico", null, null);
         return new AppConfiguration(null!, settings.GetWebAppSource()!, branding, settings, commands,
-            new AppIcons("tab_black.png"), userSettings ?? new AppUserSettings());
+            new AppIcons("tab_black.png"), new AppUserSettings());
     }
 }

@@ -13,8 +13,7 @@ public struct ArraySpanBatchEnumerator<T>
 
     public ArraySpanBatchEnumerator(T[] items, int size)
     {
-        if (size <= 0) throw new ArgumentOutOfRangeException(nameof(size), size, "Size of batch should be bigger than zero");
-        _items = items ?? throw new ArgumentNullException(nameof(items));
+        _items = items;
         _size = size;
         _offset = 0;
         Current = default;

@@ -33,18 +33,18 @@ public class AppCommands
 
     public static bool TryParse(out AppCommands commands, string[] args)
     {
-        var install = new Option<bool>("--install") { Description = "Brand the installed app and make its shortcuts" };
-        var uninstall = new Option<bool>("--uninstall") { Description = "Remove the app's shortcuts and, unless upgrading, its user data" };
-        var installDir = new Option<DirectoryInfo?>("--install-dir") { Description = "The directory the app is installed in" };
-        var appSettings = new Option<FileInfo?>("--appsettings") { Description = "The appsettings.json to brand the app from" };
-        var techPortal = new Option<bool>("--tech-portal") { Description = "Install the tech portal" };
-        var allUsers = new Option<int?>("--all-users") { Description = "1 when the shortcuts are for all users" };
-        var upgradingCode = new Option<string?>("--upgrading-code") { Description = "The product code of the upgrade, when uninstalling for one" };
-        var deepLink = new Argument<string?>("deeplink") { Description = "A link to open in the portal", Arity = ArgumentArity.ZeroOrOne };
-        var autoStart = new Option<bool>("--autostart") { Description = "Started with the user session" };
-        var toastActivated = new Option<bool>("-ToastActivated") { Description = "Launched from a toast notification" };
-        var windowCommand = new Option<string?>("/cmd") { Description = "Window command sent with forwarded arguments" };
-        var root = new RootCommand("BrideMex Portal")
+        var install = new Option<bool>("--install");
+        var uninstall = new Option<bool>("--uninstall");
+        var installDir = new Option<DirectoryInfo?>("--install-dir");
+        var appSettings = new Option<FileInfo?>("--appsettings");
+        var techPortal = new Option<bool>("--tech-portal");
+        var allUsers = new Option<int?>("--all-users");
+        var upgradingCode = new Option<string?>("--upgrading-code");
+        var deepLink = new Argument<string?>("deeplink") { Arity = ArgumentArity.ZeroOrOne };
+        var autoStart = new Option<bool>("--autostart");
+        var toastActivated = new Option<bool>("-ToastActivated");
+        var windowCommand = new Option<string?>("/cmd");
+        var root = new RootCommand
         {
             install, uninstall, installDir, appSettings, techPortal, allUsers, upgradingCode, deepLink, autoStart, toastActivated, windowCommand
         };
