@@ -77,6 +77,9 @@ public class TextTests
     [InlineData("2022-08-19T06:45:15,1234567Z")]
     [InlineData("2022-08-19T06:45:15.12345a7")]
     [InlineData("2022-08-19T06:45:15.0000000+02-00")]
+    [InlineData("2022-13-19T06:45:15Z")]
+    [InlineData("2022-02-30T06:45:15")]
+    [InlineData("2022-08-19T06:45:15.0000000+15:00")]
     [InlineData("٢٠٢٢-08-19T06:45:15")]
     public void DateTimeStringParser_RejectsOtherText(string value)
     {

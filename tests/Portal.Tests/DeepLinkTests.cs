@@ -14,6 +14,7 @@ public class DeepLinkTests
     [InlineData("https://portal.example.com/tickets/7", true, "https://portal.example.com/tickets/7")]
     [InlineData("https://other.example.org/tickets/7", false, "https://other.example.org/tickets/7")]
     [InlineData("/portal/deeplink", true, "https://portal.example.com/portal/deeplink")]
+    [InlineData("ddportal://open/tickets", true, "ddportal://open/tickets")]
     public void ResolvesLinkAgainstSource(string link, bool sameHost, string absoluteUri)
     {
         Assert.True(DeepLink.TryCreate(Source, link, out var deepLink));

@@ -1,8 +1,9 @@
 /*
  * Tests of the installer and uninstaller (AppInstaller, AppUninstaller) on a temporary install
  * directory. On Linux the desktop folder is $HOME/Desktop and the start menu folder is relative
- * to the current directory, so both are pointed at a temporary folder; the collection runs alone
- * because it changes them for the process.
+ * to the current directory, so both are pointed at a temporary folder, and so is the user's
+ * temporary folder (TMPDIR), where the source settings lie; the collection runs alone because it
+ * changes them for the process.
  */
 using System.Text.Json;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -21,16 +22,18 @@ public class InstallationTests : IDisposable
 {
     private readonly string _root = Path.Combine(Path.GetTempPath(), "portal-install-" + Guid.NewGuid().ToString("N"));
     private readonly string _installDir, _sourceDir, _desktop, _oldHome, _oldCurrent;
+    private readonly string? _oldTemp = Environment.GetEnvironmentVariable("TMPDIR");
 
     public InstallationTests()
     {
         _installDir = Directory.CreateDirectory(Path.Combine(_root, "install")).FullName;
-        _sourceDir = Directory.CreateDirectory(Path.Combine(_root, "source")).FullName;
+        _sourceDir = Directory.CreateDirectory(Path.Combine(_root, "BrideMex")).FullName;
         _desktop = Directory.CreateDirectory(Path.Combine(_root, "Desktop")).FullName;
         _oldHome = Environment.GetEnvironmentVariable("HOME")!;
         _oldCurrent = Environment.CurrentDirectory;
         Environment.SetEnvironmentVariable("HOME", _root);
         Environment.CurrentDirectory = _root;
+        Environment.SetEnvironmentVariable("TMPDIR", _root);
 
         File.Copy(typeof(VersionResource).Assembly.Location, Path.Combine(_installDir, "BrideMex Portal.exe"));
         File.WriteAllText(Path.Combine(_installDir, "installinfo.json"), "{}");
@@ -42,6 +45,7 @@ public class InstallationTests : IDisposable
     {
         Environment.SetEnvironmentVariable("HOME", _oldHome);
         Environment.CurrentDirectory = _oldCurrent;
+        Environment.SetEnvironmentVariable("TMPDIR", _oldTemp);
         Directory.Delete(_root, true);
     }
 
@@ -51,9 +55,9 @@ public class InstallationTests : IDisposable
     private static AppUninstaller Uninstaller(bool techMode) =>
         new(Options.Create(new AppSettings { TechPortalMode = techMode }), NullLogger<AppUninstaller>.Instance);
 
-    private Task<AppInstallerExitCode> InstallAsync() =>
+    private Task<AppInstallerExitCode> InstallAsync(bool settingsGiven = true) =>
         new AppInstaller(Uninstaller(true), NullLogger<AppInstaller>.Instance).InstallAsync(
-            new AppInstallCommands(new DirectoryInfo(_installDir), new FileInfo(Path.Combine(_sourceDir, "appsettings.json")), true, null));
+            new AppInstallCommands(new DirectoryInfo(_installDir), settingsGiven ? new FileInfo(Path.Combine(_sourceDir, "appsettings.json")) : null, true, null));
 
     [Fact]
     public async Task InstallsTechPortal()
@@ -72,6 +76,12 @@ public class InstallationTests : IDisposable
 
         var settings = JsonSerializer.Deserialize<AppSettings>(File.ReadAllText(Path.Combine(_installDir, "appsettings.json")))!;
         Assert.Equal(("Acme/ Portal", "https://portal.bridemex.com/", true), (settings.PortalName, settings.Homepage, settings.TechPortalMode));
+    }
+
+    [Fact]
+    public async Task WithoutASettingsPathTheOneLeftInTheUsersTempFolderIsInstalled()
+    {
+        Assert.Equal(AppInstallerExitCode.Ok, await InstallAsync(settingsGiven: false));
     }
 
     [Theory]

@@ -72,6 +72,14 @@ namespace BrideMex.Common.Util
                 return DateTimeParseResult.Failed;
             }
 
+            // The digit checks do not bound the values, so a year 0000, month 13, day 30 of
+            // February or hour 25 fails here instead of making the constructors below throw.
+            if (year < 1 || month < 1 || month > 12 || day < 1 || day > DateTime.DaysInMonth(year, month)
+                || hour > 23 || minute > 59 || second > 59)
+            {
+                return DateTimeParseResult.Failed;
+            }
+
             // Length selects the layout: 19 is plain, 20 adds Z, 27 adds seven fractional digits,
             // 28 adds fraction and Z, and 33 adds fraction and offset. Any other length fails,
             // including three-digit milliseconds such as "2022-08-19T06:45:15.123Z" (24
@@ -79,9 +87,7 @@ namespace BrideMex.Common.Util
             switch (value.Length)
             {
                 case 19:
-                    // The digit checks do not bound the values. A month of 13 or an hour of 25
-                    // makes this constructor throw ArgumentOutOfRangeException instead of
-                    // returning Failed. Without a suffix, the Kind is Unspecified.
+                    // Without a suffix, the Kind is Unspecified.
                     dt = new DateTime(year, month, day, hour, minute, second);
                     return DateTimeParseResult.DateTime;
                 case 20:
@@ -151,9 +157,12 @@ namespace BrideMex.Common.Util
                         offset = -offset;
                     }
 
-                    // DateTimeOffset rejects offsets beyond ±14 hours by throwing
-                    // ArgumentOutOfRangeException, so such input throws instead of returning
-                    // Failed.
+                    // DateTimeOffset rejects offsets beyond ±14 hours by throwing, so they fail here.
+                    if (offset.Duration() > TimeSpan.FromHours(14))
+                    {
+                        return DateTimeParseResult.Failed;
+                    }
+
                     dto = new DateTimeOffset(year, month, day, hour, minute, second, offset).AddTicks(ticks);
                     return DateTimeParseResult.DateTimeOffset;
                 default:

@@ -109,7 +109,7 @@ namespace Portal.Core {
       if(!parsed.IsAbsoluteUri)
         return true;
 
-      if(parsed.Scheme == "ddportal:")
+      if(parsed.Scheme == "ddportal")
         return true;
 
       return string.Equals(parsed.Host, source.Host, StringComparison.OrdinalIgnoreCase);
@@ -123,7 +123,7 @@ namespace Portal.Core {
       if(!uri.IsAbsoluteUri) // It's a relative URL, for example: /index.html
         return true;
 
-      if(uri.Scheme == "ddportal:")
+      if(uri.Scheme == "ddportal")
         return true;
 
       return string.Equals(uri.Host, source.Host, StringComparison.OrdinalIgnoreCase);

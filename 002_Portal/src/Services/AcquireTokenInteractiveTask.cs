@@ -125,7 +125,7 @@ public class AcquireTokenInteractiveTask : IDisposable
             };
         }
 
-        if (e.HResult > 0)
+        if (e.HResult != 0)
         {
             yield return new ProcessError
             {

@@ -46,11 +46,11 @@ public class MsalClientApplication
         if (!await _lock.WaitAsync(TimeSpan.FromSeconds(2)))
             throw new InvalidOperationException("Unable retrieve lock to initialize MSAL client.");
 
-        if (_msalCache is not null)
-            return;
-
         try
         {
+            if (_msalCache is not null)
+                return;
+
             (_msalCache = await MsalCacheHelper.CreateAsync(_properties)).RegisterCache(Value.UserTokenCache);
         }
         finally

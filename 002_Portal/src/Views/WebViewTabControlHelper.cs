@@ -151,7 +151,7 @@ public class WebViewTabControlHelper
             if (t.LastActive is { } l && l > last)
             {
                 last = l;
-                active = tab ?? active;
+                active = tab;
             }
         }
 

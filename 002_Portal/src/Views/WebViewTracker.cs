@@ -66,8 +66,9 @@ public class WebViewTracker
         {
             cleanup(tab);
         }
-        catch (Exception)
+        catch (Exception err)
         {
+            _logger.LogError(err, "Failed to clean up tab {TabId}", tabId);
         }
 
         tab.Dispose();

@@ -38,7 +38,7 @@ public static class UserHelper
 
         try
         {
-            var user = WindowsIdentity.GetCurrent();
+            using var user = WindowsIdentity.GetCurrent();
             response.Name = user.Name;
             response.IsAuthenticated = user.IsAuthenticated;
             var sid = user.User;
@@ -69,7 +69,7 @@ public static class UserHelper
         {
             var filePath = Path.Combine(GetSystem32DirectoryPath(), "whoami.exe");
 
-            var proc = new Process
+            using var proc = new Process
             {
                 StartInfo = new ProcessStartInfo
                 {

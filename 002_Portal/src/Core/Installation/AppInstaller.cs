@@ -120,8 +120,8 @@ public class AppInstaller
             return appSettings;
 
         // When installed from branded launcher CLI, the branded launcher can leave
-        // a temporary appsettings.json in a fixed temporary folder.
-        string brandedTemporaryAppSettingsPath = Path.Combine(@"C:\Temp\BrideMex", "appsettings.json");
+        // a temporary appsettings.json in the user's own temporary folder.
+        string brandedTemporaryAppSettingsPath = Path.Combine(Path.GetTempPath(), "BrideMex", "appsettings.json");
         if (File.Exists(brandedTemporaryAppSettingsPath))
             return new FileInfo(brandedTemporaryAppSettingsPath);
 
@@ -239,8 +239,9 @@ public class AppInstaller
         {
             if (logo.Exists && favicon.Exists)
             {
-                await using FileStream fs = File.OpenWrite(filePath);
-                ImagingHelper.ConvertToIcon(new Bitmap(logo.FullName), new Bitmap(favicon.FullName), fs);
+                await using FileStream fs = File.Create(filePath);
+                using Bitmap logoBitmap = new(logo.FullName), faviconBitmap = new(favicon.FullName);
+                ImagingHelper.ConvertToIcon(logoBitmap, faviconBitmap, fs);
                 await fs.FlushAsync();
             }
             return AppInstallerExitCode.Ok;

@@ -71,6 +71,11 @@ public class UserResult
         }
     }
 
+    private ResolveSidError[] Errors
+    {
+        get { lock (_lock) return _errors.ToArray(); }
+    }
+
     public void StartThread(Thread thread)
     {
         //grant permission to the idle application to close the background worker thread
@@ -92,7 +97,7 @@ public class UserResult
                     ErrorCode = ErrorCodes.TimedOut,
                     Message = "The operation has timed out"
                 },
-                Failed = _errors.ToArray()
+                Failed = Errors
             };
         }
 
@@ -111,14 +116,14 @@ public class UserResult
                     ErrorCode = ErrorCodes.AdUserNotFound,
                     Message = "Active Directory User not found"
                 },
-                Failed = _errors.ToArray()
+                Failed = Errors
             };
         }
 
         return new GetSidInfoResponse
         {
             Value = user,
-            Failed = _errors.ToArray()
+            Failed = Errors
         };
     }
 }
