@@ -62,7 +62,7 @@ public static class ArrayExtension
             .Select(v => v!);
     }
     /// <summary>
-    /// Efficienct where not null for value types (int, bool, custom values etc...)
+    /// Efficient where not null for value types (int, bool, custom values etc...)
     /// </summary>
     /// <returns></returns>
     /// <exception cref="ArgumentNullException"></exception>

@@ -181,7 +181,7 @@ namespace BrideMex.Common.Util
             {
                 i *= 10;
                 var target = index + n;
-                var x = ToInt16(value[target]);
+                var x = ToDigit(value[target]);
                 if (!x.HasValue)
                 {
                     val = 0;
@@ -198,13 +198,13 @@ namespace BrideMex.Common.Util
         private static bool TryParseNumber2(string value, int index, out int val)
         {
             val = 0;
-            var p1 = ToInt16(value[index]);
+            var p1 = ToDigit(value[index]);
             if (!p1.HasValue)
             {
                 return false;
             }
 
-            var p2 = ToInt16(value[index + 1]);
+            var p2 = ToDigit(value[index + 1]);
             if (!p2.HasValue)
             {
                 return false;
@@ -218,25 +218,25 @@ namespace BrideMex.Common.Util
         private static bool TryParseNumber4(string value, int index, out int val)
         {
             val = 0;
-            var p1 = ToInt16(value[index]);
+            var p1 = ToDigit(value[index]);
             if (!p1.HasValue)
             {
                 return false;
             }
 
-            var p2 = ToInt16(value[index + 1]);
+            var p2 = ToDigit(value[index + 1]);
             if (!p2.HasValue)
             {
                 return false;
             }
 
-            var p3 = ToInt16(value[index + 2]);
+            var p3 = ToDigit(value[index + 2]);
             if (!p3.HasValue)
             {
                 return false;
             }
 
-            var p4 = ToInt16(value[index + 3]);
+            var p4 = ToDigit(value[index + 3]);
             if (!p4.HasValue)
             {
                 return false;
@@ -251,7 +251,7 @@ namespace BrideMex.Common.Util
         /// Maps only ASCII '0' to '9' to the values 0 to 9. Every other character, including digits
         /// from other scripts, gives null and fails the parse.
         /// </summary>
-        private static int? ToInt16(char ch)
+        private static int? ToDigit(char ch)
         {
             if (ch is >= '0' and <= '9')
             {

@@ -71,15 +71,15 @@ namespace BrideMex.Common.Util
                 return false;
             }
 
-            var da = email[(index + 1)..];
-            if (!IsValidDomain(da))
+            var domainPart = email[(index + 1)..];
+            if (!IsValidDomain(domainPart))
             {
                 return false;
             }
 
             // The domain is a slice of the trimmed input, not a copy, so it stays valid only as
             // long as the caller's text.
-            domain = da;
+            domain = domainPart;
             return true;
         }
         public static bool IsEmail([NotNullWhen(true)] this string? value)

@@ -108,8 +108,8 @@ namespace BrideMex.Common.Util
                 Encoding encoding = Encoding.GetEncoding(strArray[1]);
 
                 //decode
-                var rawBile = Convert.FromBase64String(strArray[3]);
-                output = encoding.GetString(rawBile);
+                var rawBytes = Convert.FromBase64String(strArray[3]);
+                output = encoding.GetString(rawBytes);
                 return true;
             }
             catch (ArgumentException)
@@ -175,11 +175,11 @@ namespace BrideMex.Common.Util
                 return false;
             }
 
-            var p1 = strArray[0];
-            var p6 = strArray[4];
+            var prefix = strArray[0];
+            var suffix = strArray[4];
 
             // The text must start with exactly "=?" and end with exactly "?=".
-            if (p1 != "=" || p6 != "=")
+            if (prefix != "=" || suffix != "=")
             {
                 return false;
             }

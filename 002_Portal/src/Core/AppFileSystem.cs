@@ -71,8 +71,8 @@ namespace Portal.Core {
   }
 
   internal class AppBrandingFiles {
-    public AppBrandingFiles(string iocFile, string faviconFile, string logoFile) {
-      IcoFile = iocFile;
+    public AppBrandingFiles(string icoFile, string faviconFile, string logoFile) {
+      IcoFile = icoFile;
       FaviconFile = faviconFile;
       LogoFile = logoFile;
     }

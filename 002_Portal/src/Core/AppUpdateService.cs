@@ -17,7 +17,7 @@ public class AppUpdateService(ServiceRepo serviceRepo, IOptions<AppConfiguration
         var info = new ClientAppInfo
         {
             Platform = options.Value.TechMode ? PortalPlatform.Tech : PortalPlatform.Client,
-            Verson = Program.Version.ToString(),
+            Version = Program.Version.ToString(),
             Timestamp = DateTime.UtcNow
         };
 

@@ -32,7 +32,7 @@ public class MsalClientApplication
             .WithDefaultRedirectUri()
             .Build();
 
-        // save chache in protected (by DAPP) file
+        // save cache in protected (by DPAPI) file
         _properties = configuration.TechMode ?
             new StorageCreationPropertiesBuilder(".msalcache.bin3", TechPortalDirectories.LocalData).Build() :
             new StorageCreationPropertiesBuilder(".msalcache.bin3", ClientPortalDirectories.LocalData).Build();

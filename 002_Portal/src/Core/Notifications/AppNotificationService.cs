@@ -48,7 +48,7 @@ public class AppNotificationService : IHostedService
         {
             toast.Tag = req.Id;
 
-            // Track which tab the notification triggered from so we know where to call the onNotificationResposne API
+            // Track which tab the notification triggered from so we know where to call the onNotificationResponse API
             toast.Data ??= new();
             toast.Data.Values[TabIdParam] = request.Context.FromTabId.ToString();
 

@@ -7,7 +7,7 @@ public class ClientAppInfo {
     public string Platform { get; set; }
 
     [JsonPropertyName("version")]
-    public string Verson { get; set; }
+    public string Version { get; set; }
 
     [JsonPropertyName("timestamp")]
     public DateTime Timestamp { get; set; }

@@ -24,11 +24,11 @@ public static class ResponseHelper
         return new IpcMessageData(result, data.Context);
     }
 
-    public static IpcMessageData CreateBadRequestResponse(this IpcMessageData request, string massage)
+    public static IpcMessageData CreateBadRequestResponse(this IpcMessageData request, string message)
     {
         ArgumentNullException.ThrowIfNull(request);
 
-        return request.CreateErrorResponse(400, HttpStatusCode.BadRequest.ToString(), massage);
+        return request.CreateErrorResponse(400, HttpStatusCode.BadRequest.ToString(), message);
     }
 
     public static IpcMessageData CreateBadRequestResponse(this IpcMessageData data, ProcessErrorResponse error)
@@ -47,18 +47,18 @@ public static class ResponseHelper
         return new IpcMessageData(result, data.Context);
     }
 
-    public static IpcMessageData CreateNotFoundResponse(this IpcMessageData request, string massage)
+    public static IpcMessageData CreateNotFoundResponse(this IpcMessageData request, string message)
     {
         ArgumentNullException.ThrowIfNull(request);
 
-        return request.CreateErrorResponse(404, HttpStatusCode.NotFound.ToString(), massage);
+        return request.CreateErrorResponse(404, HttpStatusCode.NotFound.ToString(), message);
     }
 
-    public static IpcMessageData CreateForbiddenResponse(this IpcMessageData request, string massage)
+    public static IpcMessageData CreateForbiddenResponse(this IpcMessageData request, string message)
     {
         ArgumentNullException.ThrowIfNull(request);
 
-        return request.CreateErrorResponse(403, HttpStatusCode.Forbidden.ToString(), massage);
+        return request.CreateErrorResponse(403, HttpStatusCode.Forbidden.ToString(), message);
     }
 
     public static IpcMessageData CreateResponse(this IpcMessageData request, ServiceApiException e)
@@ -86,21 +86,21 @@ public static class ResponseHelper
         return request.CreateErrorResponse(HttpStatusCode.InternalServerError, response);
     }
 
-    public static IpcMessageData CreateInternalErrorResponse(this IpcMessageData request, string massage)
+    public static IpcMessageData CreateInternalErrorResponse(this IpcMessageData request, string message)
     {
         ArgumentNullException.ThrowIfNull(request);
 
-        return request.CreateErrorResponse(500, HttpStatusCode.InternalServerError.ToString(), massage);
+        return request.CreateErrorResponse(500, HttpStatusCode.InternalServerError.ToString(), message);
     }
 
-    private static IpcMessageData CreateErrorResponse(this IpcMessageData data, int statusCode, string errorCode, string massage)
+    private static IpcMessageData CreateErrorResponse(this IpcMessageData data, int statusCode, string errorCode, string message)
     {
         ArgumentNullException.ThrowIfNull(data);
 
         var response = new ProcessErrorResponse {
             ResponseStatus = new ProcessErrors {
                 ErrorCode = errorCode,
-                Message = massage,
+                Message = message,
             },
         };
 

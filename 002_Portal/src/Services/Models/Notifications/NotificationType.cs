@@ -4,7 +4,7 @@
 namespace Portal.Services.Models.Notifications;
 
 /// <summary>
-/// Controls Portal's style of notificaiton
+/// Controls Portal's style of notification
 /// </summary>
 public static class NotificationType
 {
