@@ -6,6 +6,7 @@ using Portal.Core.Branding;
 using Portal.Models;
 using Portal.Services;
 using Portal.Services.Models.Navigation;
+using Portal.Views;
 using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
@@ -196,7 +197,7 @@ public partial class MainWindow : MetroWindow
         {
             await NavigateWithDeepLinkAsync(deepLink);
         }
-        await AppHelper.RunInUiThreadAsync(this, () => HandleRestoreAndActivateTab(1));
+        await AppHelper.RunInUiThreadAsync(this, () => HandleRestoreAndActivateTab(WebViewTracker.MainTabId));
     }
 
     private void SetupBranding()

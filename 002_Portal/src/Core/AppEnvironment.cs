@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Windows;
 using Portal.Models;
 using Portal.Services;
+using Portal.Views;
 
 namespace Portal.Core {
   public class AppEnvironment {
@@ -32,11 +33,11 @@ namespace Portal.Core {
     }
 
     public ApiRequestContext CreateApiRequestContext(int tabId) {
-      return new ApiRequestContext(IsActive, tabId, this.ActiveTabId);
+      return new ApiRequestContext(IsActive, tabId, ActiveTabId);
     }
 
     public ApiRequestContext CreateMainTabApiRequestContext() {
-      return new ApiRequestContext(IsActive, 1, this.ActiveTabId);
+      return new ApiRequestContext(IsActive, WebViewTracker.MainTabId, ActiveTabId);
     }
   }
 }

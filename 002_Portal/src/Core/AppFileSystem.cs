@@ -48,7 +48,7 @@ namespace Portal.Core {
       TechPortalDirectories = new UserDataPaths(localAppDataPath, FolderNames.TechPortalLocalData);
       ClientPortalDirectories = new UserDataPaths(localAppDataPath, FolderNames.ClientPortalLocalData);
       Branding = new AppBrandingFiles(
-        Path.Combine(assemblyDir, "BrideMex Portal.ico"),
+        Path.Combine(assemblyDir, FileNames.LauncherIco),
         Path.Combine(ResourceDirectory, FileNames.Favicon),
         Path.Combine(ResourceDirectory, FileNames.Logo)
       );

@@ -1,6 +1,7 @@
 using Microsoft.Identity.Client;
 using Microsoft.Identity.Client.Extensions.Msal;
 using Portal.Core;
+using Portal.Services.Models.Auth;
 using static Portal.Core.AppFileSystem;
 using System;
 using System.Threading;
@@ -28,14 +29,14 @@ public class MsalClientApplication
 
         //create core authentication object 
         Value = PublicClientApplicationBuilder.Create(clientId)
-            .WithAuthority("https://login.microsoftonline.com/common", true)
+            .WithAuthority(MicrosoftOpenId.Authority, true)
             .WithDefaultRedirectUri()
             .Build();
 
         // save cache in protected (by DPAPI) file
         _properties = configuration.TechMode ?
-            new StorageCreationPropertiesBuilder(".msalcache.bin3", TechPortalDirectories.LocalData).Build() :
-            new StorageCreationPropertiesBuilder(".msalcache.bin3", ClientPortalDirectories.LocalData).Build();
+            new StorageCreationPropertiesBuilder(FileNames.MsalCache, TechPortalDirectories.LocalData).Build() :
+            new StorageCreationPropertiesBuilder(FileNames.MsalCache, ClientPortalDirectories.LocalData).Build();
     }
 
     public async Task TryInitialize()

@@ -63,26 +63,26 @@ public class AppInstaller
 
     private async Task<AppInstallerExitCode> InstallAsync(AppInstallCommands commands, AppInstallCommandData data)
     {
-        string launcherPath = Path.Combine(data.InstallDirectory.FullName, "BrideMex Portal.exe");
+        string launcherPath = Path.Combine(data.InstallDirectory.FullName, AppFileSystem.FileNames.LauncherExe);
         if (!File.Exists(launcherPath))
         {
             _logger.LogError("File not found: " + launcherPath);
             return AppInstallerExitCode.LauncherNotFound;
         }
 
-        string ico = Path.Combine(data.InstallDirectory.FullName, "BrideMex Portal.ico");
+        string ico = Path.Combine(data.InstallDirectory.FullName, AppFileSystem.FileNames.LauncherIco);
         AppInstallerExitCode code = await UpdateIcoAsync(ico, data.Favicon, data.Logo);
         if (code != AppInstallerExitCode.Ok)
             return code;
 
-        string resourceDir = Path.Combine(data.InstallDirectory.FullName, "Resources");
+        string resourceDir = Path.Combine(data.InstallDirectory.FullName, AppFileSystem.FolderNames.Resources);
         Directory.CreateDirectory(resourceDir);
 
-        code = UpdateResource(resourceDir, "favicon.png", data.Favicon);
+        code = UpdateResource(resourceDir, AppFileSystem.FileNames.Favicon, data.Favicon);
         if (code != AppInstallerExitCode.Ok)
             return code;
 
-        code = UpdateResource(resourceDir, "logo.png", data.Logo);
+        code = UpdateResource(resourceDir, AppFileSystem.FileNames.Logo, data.Logo);
         if (code != AppInstallerExitCode.Ok)
             return code;
 
@@ -121,7 +121,7 @@ public class AppInstaller
 
         // When installed from branded launcher CLI, the branded launcher can leave
         // a temporary appsettings.json in the user's own temporary folder.
-        string brandedTemporaryAppSettingsPath = Path.Combine(Path.GetTempPath(), "BrideMex", "appsettings.json");
+        string brandedTemporaryAppSettingsPath = Path.Combine(Path.GetTempPath(), "BrideMex", AppFileSystem.FileNames.AppSettings);
         if (File.Exists(brandedTemporaryAppSettingsPath))
             return new FileInfo(brandedTemporaryAppSettingsPath);
 
@@ -167,14 +167,14 @@ public class AppInstaller
         if (!sourceDir.Exists)
             return (AppInstallerExitCode.SourceDirNotFound, null);
 
-        FileInfo favicon = new(Path.Combine(sourceDir.FullName, "favicon.png"));
+        FileInfo favicon = new(Path.Combine(sourceDir.FullName, AppFileSystem.FileNames.Favicon));
         if (!isTechMode && !favicon.Exists)
         {
             _logger.LogError($"Favicon {favicon} doesn't exist");
             return (AppInstallerExitCode.FaviconNotFound, null);
         }
 
-        FileInfo logo = new(Path.Combine(sourceDir.FullName, "logo.png"));
+        FileInfo logo = new(Path.Combine(sourceDir.FullName, AppFileSystem.FileNames.Logo));
         if (!isTechMode && !logo.Exists)
         {
             _logger.LogError($"Logo {logo} doesn't exist");
@@ -348,7 +348,7 @@ public class AppInstaller
                 StartMenus = data.CreatedStartMenuFolders.Select(i => i.FullName).ToArray()
             };
 
-            var infoPath = Path.Combine(data.InstallDirectory.FullName, "installinfo.json");
+            var infoPath = Path.Combine(data.InstallDirectory.FullName, AppFileSystem.FileNames.InstallInfo);
             if (!File.Exists(infoPath))
                 return AppInstallerExitCode.UninstallFileNotInstalled;
             
@@ -400,7 +400,7 @@ public class AppInstaller
                 AccentColor = data.AccentColor
             };
 
-            var infoPath = Path.Combine(data.InstallDirectory.FullName, "appsettings.json");
+            var infoPath = Path.Combine(data.InstallDirectory.FullName, AppFileSystem.FileNames.AppSettings);
             if (!File.Exists(infoPath))
                 return AppInstallerExitCode.AppSettingsNotInstalled;
             

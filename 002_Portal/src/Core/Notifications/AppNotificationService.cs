@@ -36,7 +36,7 @@ public class AppNotificationService : IHostedService
         ArgumentNullException.ThrowIfNull(request);
 
         // Focus view is only displayed on toast popup
-        if (request.Context.IsFromFocusTab && request.Content.Mode == "not-focused")
+        if (request.Context.IsFromFocusTab && request.Content.Mode == NotificationMode.NotFocused)
         {
             return;
         }
@@ -83,7 +83,7 @@ public class AppNotificationService : IHostedService
             builder = TryAddViewLinkButton(builder, req.Link);
         }
 
-        if (req.Mode == "require-dismiss")
+        if (req.Mode == NotificationMode.RequiredDismiss)
         {
             builder = builder.SetToastScenario(ToastScenario.Reminder);
             builder = AddDismissButton(builder);
@@ -264,11 +264,11 @@ public class AppNotificationService : IHostedService
         {
             AppHelper.OpenLink(link);
 
-            action = "acknowledge";
+            action = NotificationUserAction.Acknowledge;
         }
         else
         {
-            action = "view";
+            action = NotificationUserAction.View;
         }
 
         return action;
