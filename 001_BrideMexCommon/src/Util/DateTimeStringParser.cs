@@ -180,8 +180,7 @@ namespace BrideMex.Common.Util
             for (var n = 0; n < size; n++)
             {
                 i *= 10;
-                var target = index + n;
-                var x = ToDigit(value[target]);
+                var x = ToDigit(value[index + n]);
                 if (!x.HasValue)
                 {
                     val = 0;

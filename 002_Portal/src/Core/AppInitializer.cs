@@ -33,7 +33,7 @@ namespace Portal.Core {
         if(_initialized)
           return null;
 
-        _logger.LogInformation("Initialize app with arguments: {Args}", string.Join(separator: "; ", System.Environment.GetCommandLineArgs()));
+        _logger.LogInformation("Initialize app with arguments: {Args}", string.Join(separator: "; ", Environment.GetCommandLineArgs()));
 
         var appSettings = _options.Value;
 

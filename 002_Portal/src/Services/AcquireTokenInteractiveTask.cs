@@ -59,8 +59,6 @@ public class AcquireTokenInteractiveTask : IDisposable
 
             var result = await builder.ExecuteAsync(_tokenSource.Token);
 
-            AcquireTokenResponse res;
-
             if (string.IsNullOrEmpty(result.IdToken))
             {      
                 var error = new ProcessErrorResponse
@@ -76,9 +74,9 @@ public class AcquireTokenInteractiveTask : IDisposable
                 return;
             }
 
-            res = new AcquireTokenResponse(result.IdToken, AuthenticationCurrentUser: true);
+            var res = new AcquireTokenResponse(result.IdToken, AuthenticationCurrentUser: true);
 
-            await _repo.SubmitAcquireTokenResultAsync(Context, res!);
+            await _repo.SubmitAcquireTokenResultAsync(Context, res);
         }
         catch (MsalException e)
         {

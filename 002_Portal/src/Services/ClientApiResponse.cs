@@ -7,8 +7,6 @@ public class ClientApiResponse<T>(ClientApiResponseStatusCode status, string? er
 {
     public ClientApiResponse(ClientApiResponse res, T? data) : this(res.Status, res.Error)
     {
-        Status = res.Status;
-        Error = res.Error;
         Response = data;
     }
 

@@ -66,13 +66,12 @@ public class AppMessageService : BackgroundService
                 PipeOptions.Asynchronous,
                 10,
                 10);
-            var acl = server.GetAccessControl();
             await using (server)
             using (var reader = new StreamReader(server))
             {
                 await server.WaitForConnectionAsync(cancellationToken);
                 _logger.LogDebug("Argument Received");
-                var arguments = new System.Collections.Generic.List<string>();
+                var arguments = new List<string>();
                 // The sender writes its lines and then disposes its end, so reading continues
                 // until the client disconnects. ReadLineAsync gives null at end of stream, and
                 // null or empty lines are skipped.

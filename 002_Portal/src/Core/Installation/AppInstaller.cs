@@ -278,11 +278,10 @@ public class AppInstaller
             if (!logo.Exists)
                 return AppInstallerExitCode.Ok;
 
-            string icoPath = ico;
-            if (!File.Exists(icoPath))
+            if (!File.Exists(ico))
                 return AppInstallerExitCode.IcoNotFound;
 
-            var icoFile = new IconFile(icoPath);
+            var icoFile = new IconFile(ico);
             var resource = new IconDirectoryResource(icoFile);
             resource.SaveTo(brandedLauncherPath);
             

@@ -28,7 +28,7 @@ internal static class LogFileHelper
             {
                 var entry = zip.CreateEntry(file.Name);
 
-                using (var fileStream = System.IO.File.Open(file.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (var fileStream = File.Open(file.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 using (var entryStream = entry.Open())
                     await fileStream.CopyToAsync(entryStream);
             }
